@@ -61,12 +61,15 @@ namespace TalraTor
                 
                 //Get the page
                 strResult = sr.ReadToEnd();
-                response.Close();
-                sr.Close();
             }
             catch (Exception)
             {
                 strResult = string.Empty;
+            }
+            finally
+            {
+                response?.Close();
+                sr?.Close();
             }
             return strResult;
         }
